@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.UI.Extensions.ReorderableList;
+
+public class CanDropHere : MonoBehaviour {
+    
+}

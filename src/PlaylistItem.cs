@@ -1,0 +1,190 @@
+using UnityEngine;
+using TMPro;
+using UnityEngine.UI;  // Required for UI elements
+using System.IO;
+using UnityEngine.UI.Extensions;
+
+public class PlayListItem : MonoBehaviour
+{
+    public TextMeshProUGUI playlistNameTxt;  // Assign this in the inspector
+    public Button saveButton;                // Assign this in the inspector
+    public Button cancelButton;              // Assign this in the inspector
+    public int playlistID;
+    public Button deleteButton;
+    public Button editButton;
+    public Button viewButton;
+    public Button playButton;
+    public TMP_InputField playlistNameField; // Assign this in the inspector
+    private string originalName;
+
+    [System.Serializable]
+    public struct PlayLists
+    {
+        public string playlist;
+        public int plID;
+        public string time;
+    }
+
+    
+
+    [System.Serializable]
+    public struct Songs
+    {
+        public string Song;
+        public float Speed;
+    }
+
+    private void Start()
+    {
+        // Set up the button listeners
+        deleteButton.onClick.AddListener(DeletePlaylist);
+        editButton.onClick.AddListener(EditPlaylist);
+        saveButton.onClick.AddListener(SavePlaylistName);
+        cancelButton.onClick.AddListener(CancelEdit);
+        viewButton.onClick.AddListener(ViewPlaylist);
+        playButton.onClick.AddListener(PlayPlaylist);
+
+        saveButton.gameObject.SetActive(false);           // Hide the save button initially
+        cancelButton.gameObject.SetActive(false);         // Hide the cancel button initially
+        playlistNameField.gameObject.SetActive(false);    // Hide the input field initially
+    }
+
+    private void EditPlaylist()
+    {
+        playlistNameTxt.gameObject.SetActive(false);      // Hide display text
+        playlistNameField.text = playlistNameTxt.text;    // Populate input field with current name
+        originalName = playlistNameField.text;            // Store the original name
+        playlistNameField.gameObject.SetActive(true);     // Show input field
+
+        editButton.gameObject.SetActive(false);           // Hide edit button during editing
+        saveButton.gameObject.SetActive(true);            // Show save button
+        cancelButton.gameObject.SetActive(true);          // Show cancel button
+        playButton.gameObject.SetActive(false);
+        viewButton.gameObject.SetActive(false);
+    }
+
+    private void SavePlaylistName()
+    {
+        string newName = playlistNameField.text.Trim();
+        if (newName != originalName && !string.IsNullOrEmpty(newName))
+        {
+            UpdatePlaylistNameInJson(originalName, newName);
+            playlistNameTxt.text = newName;
+            originalName = newName;
+            Debug.Log("Playlist name updated to: " + newName);
+        }
+        playButton.gameObject.SetActive(true);
+        viewButton.gameObject.SetActive(true);
+        ResetUIAfterEdit();
+    }
+
+    private void CancelEdit()
+    {
+        playlistNameField.gameObject.SetActive(false);    // Hide input field
+        playlistNameTxt.gameObject.SetActive(true);       // Show original text
+        playButton.gameObject.SetActive(true);
+        viewButton.gameObject.SetActive(true);
+        ResetUIAfterEdit();
+    }
+
+    private void ResetUIAfterEdit()
+    {
+        playlistNameField.gameObject.SetActive(false);    // Hide input field
+        playlistNameTxt.gameObject.SetActive(true);       // Show display text
+        saveButton.gameObject.SetActive(false);           // Hide save button
+        cancelButton.gameObject.SetActive(false);         // Hide cancel button
+        editButton.gameObject.SetActive(true);            // Show edit button
+    }
+
+    private void UpdatePlaylistNameInJson(string oldName, string newName)
+    {
+        string filePath = Path.Combine(Application.persistentDataPath, "Playlists", "playlists.txt");
+        if (File.Exists(filePath))
+        {
+            string jsonText = File.ReadAllText(filePath);
+
+            // Construct old and new entries as they appear in the JSON
+            string oldEntry = "\"playlist\":\"" + oldName + "\"";
+            string newEntry = "\"playlist\":\"" + newName + "\"";
+
+            // Replace the old name with the new name in the JSON text
+            if (jsonText.Contains(oldEntry))
+            {
+                jsonText = jsonText.Replace(oldEntry, newEntry);
+                File.WriteAllText(filePath, jsonText);
+                Debug.Log("Updated JSON with new playlist name.");
+            }
+            else
+            {
+                Debug.LogWarning("Original playlist name not found in JSON.");
+            }
+        }
+        else
+        {
+            Debug.LogError("Playlist JSON file not found.");
+        }
+    }
+
+
+
+    private void DeletePlaylist()
+    {
+        string fileName = Path.Combine(Application.persistentDataPath, "Playlists", "playlists.txt");
+        StreamReader playlistText = new StreamReader(fileName);
+        Debug.Log("I pressed the delete button");
+        string clicki = playlistText.ReadToEnd();
+        playlistText.Close();
+        PlayLists[] list = JsonHelper.getJsonArray<PlayLists>(clicki);
+
+        // Path to the specific playlist file
+        string playlistFilePath = Path.Combine(Application.persistentDataPath, "Playlists", $"playlist-{playlistID}.txt");
+
+        // Check if the playlist file exists and delete it
+        if (File.Exists(playlistFilePath))
+        {
+            File.Delete(playlistFilePath);
+            Debug.Log("Deleted playlist file: " + playlistFilePath);
+        }
+        string tt = "";
+        foreach (PlayLists ss in list)
+        {
+            if (ss.plID != playlistID)
+            {
+                tt = tt
+                    + ",{\"playlist\":\"" + ss.playlist + "\",\"plID\":" + ss.plID + ",\"time\":\"" + ss.time + "\"}" + "\r";
+            }
+        }
+        if (tt.StartsWith(","))
+        {
+            tt = tt.Substring(1);
+        }
+        tt = "[" + tt + "]";
+        
+        
+        // Write the modified content back to the playlists file
+        using (StreamWriter sw = new StreamWriter(fileName, false)) // Use 'false' to truncate the file before writing
+        {
+            sw.Write(tt);
+            sw.Close();
+        }
+
+        FindObjectOfType<PlaylistManager>().EmptyLists();
+        FindObjectOfType<PlaylistManager>().LoadPlaylists();
+        // Remove this playlist item from the UI
+        Destroy(gameObject);
+    }
+
+    private void ViewPlaylist()
+    {
+        
+        Debug.Log("View playlist with ID: " + playlistID);
+        FindObjectOfType<PlaylistManager>().LoadPlaylistTracks(playlistID, playlistNameTxt.text);
+    }
+
+    private void PlayPlaylist()
+    {
+        PlayerPrefs.SetInt("playlistID", playlistID);
+        PlayerPrefs.SetString("playlistTitle", playlistNameTxt.text);
+        UnityEngine.SceneManagement.SceneManager.LoadScene("player");
+    }
+}

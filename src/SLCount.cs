@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.Purchasing;
+
+public class SLCount : MonoBehaviour
+{
+    
+}
