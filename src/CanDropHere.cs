@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions.ReorderableList;
+using UnityEngine.UI.Extensions;
 
 public class CanDropHere : MonoBehaviour {
     
