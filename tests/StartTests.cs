@@ -1,0 +1,99 @@
+using System;
+using System.IO;
+using NAudio.Utils;
+using NAudio.Wave;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class StartTests
+{
+    [Serializable]
+    private class Item
+    {
+        public string Song;
+        public float Speed;
+    }
+
+    private static string[] AccountParts(Host host)
+    {
+        string code = JsonUtility.FromJson<UserSettings>(host.Read("Playlists", "settings.json")).accountCode;
+        return Host.Find<FileSystemManager>().Decrypt(code).Split('|');
+    }
+
+    [Fact]
+    public void JsonHelperRoundTripsAnArrayAndReadsNothingAsEmpty()
+    {
+        string json = JsonHelper.ToJson(new[] { new Item { Song = "A", Speed = 1.5f }, new Item { Song = "B" } });
+        Item[] items = JsonHelper.getJsonArray<Item>(json);
+        Assert.Equal(new[] { "A", "B" }, new[] { items[0].Song, items[1].Song });
+        Assert.Equal(1.5f, items[0].Speed);
+        Assert.Empty(JsonHelper.getJsonArray<Item>(""));
+    }
+
+    [Fact]
+    public void FirstStartMakesTheFilesAndOpensSettingsWithAFreeAccount()
+    {
+        using (Host host = new Host())
+        {
+            host.Run();
+            Assert.Equal("settings", SceneManager.GetActiveScene().name);
+            Assert.Equal("[]", host.Read("Playlists", "playlists.txt"));
+            string[] parts = AccountParts(host);
+            Assert.Equal(4, parts.Length);
+            Assert.Equal(SystemInfo.deviceUniqueIdentifier, parts[0]);
+            Assert.Equal("free", parts[3]);
+            Assert.Contains("FREE ACCOUNT", Host.Find<FileSystemManager>().accountDisplay.text);
+        }
+    }
+
+    [Fact]
+    public void ABrokenAccountCodeEndsAsAFreeAccountAndAnExpiredOneShowsTheUpgradeButton()
+    {
+        using (Host host = new Host())
+        {
+            host.Run();
+            string settings = host.Read("Playlists", "settings.json");
+            string code = JsonUtility.FromJson<UserSettings>(settings).accountCode;
+            File.WriteAllText(host.Path("Playlists", "settings.json"), settings.Replace(code, "not-a-code"));
+            Assert.Contains("Failed to decrypt account data", host.Run("load tracks", "wait 0.1"));
+            Assert.Equal("free", AccountParts(host)[3]);
+            Assert.Contains("FREE ACCOUNT", Host.Find<FileSystemManager>().accountDisplay.text);
+            host.Run("load playlists", "wait 0.1");
+            Assert.Contains("FREE ACCOUNT", Host.Find<FileSystemManager>().accountDisplay.text);
+            Assert.True(Host.Find<Navigation>().upGrade.gameObject.activeSelf);
+        }
+    }
+
+    [Fact]
+    public void WavReadsStereoAndMonoSamples()
+    {
+        MemoryStream stereo = new MemoryStream();
+        using (WaveFileWriter writer = new WaveFileWriter(new IgnoreDisposeStream(stereo), new WaveFormat(22050, 16, 2)))
+        {
+            writer.WriteSample(0.5f);
+            writer.WriteSample(-0.25f);
+            writer.WriteSample(1f);
+            writer.WriteSample(0f);
+        }
+        WAV wav = new WAV(stereo.ToArray());
+        Assert.Equal(2, wav.ChannelCount);
+        Assert.Equal(22050, wav.Frequency);
+        Assert.Equal(2, wav.SampleCount);
+        Assert.Equal(new[] { 0.5f, -0.25f, 1f, 0f }, wav.StereoChannel, new FloatComparer());
+        Assert.Equal(new[] { 0.5f, 1f }, wav.LeftChannel, new FloatComparer());
+
+        string mono = Host.Wav(Path.GetTempFileName(), 0.5f);
+        WAV monoWav = new WAV(File.ReadAllBytes(mono));
+        File.Delete(mono);
+        Assert.Equal(1, monoWav.ChannelCount);
+        Assert.Equal(4000, monoWav.LeftChannel.Length);
+        Assert.Null(monoWav.StereoChannel);
+    }
+
+    private class FloatComparer : System.Collections.Generic.IEqualityComparer<float>
+    {
+        public bool Equals(float a, float b) => Math.Abs(a - b) < 0.001f;
+        public int GetHashCode(float f) => 0;
+    }
+}
