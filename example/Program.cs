@@ -294,7 +294,8 @@ public static class Program
                     parts.Add("input=" + Quote(input.text));
                     break;
                 case TMP_Text text:
-                    parts.Add("text=" + Quote(text.text) + (text.color.r == 1 && text.color.g == 1 && text.color.b == 1 ? "" : " " + text.color));
+                    parts.Add("text=" + Quote(text.text) + (text.color.r == 1 && text.color.g == 1 && text.color.b == 1 ? "" : " " + text.color)
+                        + (text.font == null ? "" : " font=" + text.font.name) + (text.fontSize == 36 ? "" : " size=" + text.fontSize));
                     break;
                 case Text text:
                     parts.Add("text=" + Quote(text.text));
