@@ -168,9 +168,11 @@ namespace UnityEngine
                 case WaitForEndOfFrame _:
                     return endOfFrame;
                 case AsyncOperation op:
-                    return op.isDone;
+                    // Frames run faster than real time: while a request is in flight, a frame
+                    // waits up to 1/30 s for it.
+                    return System.Threading.SpinWait.SpinUntil(() => op.isDone, 33);
                 case CustomYieldInstruction custom:
-                    return !custom.keepWaiting;
+                    return System.Threading.SpinWait.SpinUntil(() => !custom.keepWaiting, 33);
                 case Coroutine other:
                     return other.done || other.stopped;
                 default:
