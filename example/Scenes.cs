@@ -143,7 +143,7 @@ internal static class Scenes
         DropdownSample sample = Add<DropdownSample>("DropdownSample");
         TMP_Dropdown placeholder = (TMP_Dropdown)typeof(DropdownSample).GetField("dropdownWithPlaceholder", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sample);
         placeholder.value = -1;
-        Add<MouseOverButton>("MouseOverButton");
+        Decorate(Add<MouseOverButton>("MouseOverButton").gameObject.AddComponent<Button>());
         new GameObject("Accordion").AddComponent<Accordion>();
     }
 
