@@ -258,7 +258,9 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
-            return Engine.Walk(owner, includeInactive).SelectMany(g => g.components.Where(c => !c.destroyed).OfType<T>()).ToArray();
+            // As in Unity, the object it is called on is searched even when inactive; its children only when active or includeInactive.
+            IEnumerable<GameObject> objects = owner.destroyed ? Enumerable.Empty<GameObject>() : new[] { owner }.Concat(owner.transform.children.ToList().SelectMany(t => Engine.Walk(t.gameObject, includeInactive)));
+            return objects.SelectMany(g => g.components.Where(c => !c.destroyed).OfType<T>()).ToArray();
         }
 
         public T GetComponentInParent<T>()

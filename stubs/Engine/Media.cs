@@ -337,7 +337,8 @@ namespace UnityEngine.Networking
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             HttpContent content = form == null ? null : new FormUrlEncodedContent(form.fields);
-            Task task = Web.Fetch(url, content).ContinueWith(t => Complete(t));
+            // A file URL is read at once, so its request (decoding included) is done before the next frame.
+            Task task = Web.Fetch(url, content).ContinueWith(t => Complete(t), TaskContinuationOptions.ExecuteSynchronously);
             return new UnityWebRequestAsyncOperation { task = task };
         }
 
@@ -423,7 +424,7 @@ namespace UnityEngine.Networking
                 {
                     throw new InvalidDataException("not a RIFF/WAVE file");
                 }
-                int channels = 0, rate = 0, bits = 0;
+                int format = 0, channels = 0, rate = 0, bits = 0;
                 while (reader.BaseStream.Position + 8 <= bytes.Length)
                 {
                     string id = new string(reader.ReadChars(4));
@@ -431,24 +432,50 @@ namespace UnityEngine.Networking
                     long next = reader.BaseStream.Position + size + (size & 1);
                     if (id == "fmt ")
                     {
-                        reader.ReadInt16();
+                        format = reader.ReadUInt16();
                         channels = reader.ReadInt16();
                         rate = reader.ReadInt32();
                         reader.ReadInt32();
                         reader.ReadInt16();
                         bits = reader.ReadInt16();
+                        if (format == 0xFFFE && size >= 40)
+                        {
+                            // WAVE_FORMAT_EXTENSIBLE: the format is the start of its sub-format GUID.
+                            reader.ReadBytes(8);
+                            format = reader.ReadUInt16();
+                        }
                     }
                     else if (id == "data")
                     {
-                        if (bits != 16 || channels == 0)
+                        bool pcm = format == 1 && (bits == 8 || bits == 16 || bits == 24 || bits == 32);
+                        if (!(pcm || (format == 3 && bits == 32)) || channels == 0)
                         {
-                            throw new InvalidDataException("only 16-bit PCM WAV is read");
+                            throw new InvalidDataException("only 8/16/24/32-bit PCM and 32-bit float WAV are read");
                         }
-                        int count = Math.Min(size, bytes.Length - (int)reader.BaseStream.Position) / 2;
+                        int width = bits / 8;
+                        int count = Math.Min(size, bytes.Length - (int)reader.BaseStream.Position) / width;
                         float[] samples = new float[count];
                         for (int i = 0; i < count; i++)
                         {
-                            samples[i] = reader.ReadInt16() / 32768f;
+                            switch (format == 3 ? 0 : bits)
+                            {
+                                case 0:
+                                    samples[i] = reader.ReadSingle();
+                                    break;
+                                case 8:
+                                    samples[i] = (reader.ReadByte() - 128) / 128f;
+                                    break;
+                                case 16:
+                                    samples[i] = reader.ReadInt16() / 32768f;
+                                    break;
+                                case 24:
+                                    byte[] b = reader.ReadBytes(3);
+                                    samples[i] = ((b[2] << 24) | (b[1] << 16) | (b[0] << 8)) / 2147483648f;
+                                    break;
+                                default:
+                                    samples[i] = reader.ReadInt32() / 2147483648f;
+                                    break;
+                            }
                         }
                         AudioClip clip = AudioClip.Create("wav", count / channels, channels, rate, false);
                         clip.SetData(samples, 0);
