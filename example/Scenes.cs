@@ -128,7 +128,9 @@ internal static class Scenes
         player.lyricsDisplay = Child<TMP_InputField>(go, "lyricsDisplay");
         player.lyricsDisplay.gameObject.AddComponent<CanvasGroup>();
         player.settingsPanel = Child<CanvasGroup>(go, "settingsPanel").gameObject;
-        player.autoPlayCounter = Child<TextMeshProUGUI>(go, "autoPlayCounter").gameObject;
+        player.autoPlayCounter = new GameObject("autoPlayCounter");
+        player.autoPlayCounter.transform.SetParent(go.transform, false);
+        Child<TextMeshProUGUI>(player.autoPlayCounter, "Text");
         Fill(player);
         Ranged(player.fontSizeSlider, 10, 100);
     }

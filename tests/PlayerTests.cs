@@ -120,8 +120,8 @@ public class PlayerTests
                 "wait 1.5", "show Player.autoPlayCounter", "wait 1", "show Player.autoPlayCounter", "wait 1.1");
             Assert.Contains("Next track: Two", output);
             Assert.Contains("Next track: Silent", output);
-            Assert.Contains("autoPlayCounter text=\"2\"", output);
-            Assert.Contains("autoPlayCounter text=\"1\"", output);
+            Assert.Contains("autoPlayCounter\n    Text text=\"2\"", output);
+            Assert.Contains("autoPlayCounter\n    Text text=\"1\"", output);
             Assert.Equal("Silent", Player.songTitle.text);
             Assert.False(Player.autoPlayCounter.activeSelf);
             Assert.True(Audio.isPlaying && Player.isPlaying);

@@ -258,9 +258,15 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
-            // As in Unity, the object it is called on is searched even when inactive; its children only when active or includeInactive.
-            IEnumerable<GameObject> objects = owner.destroyed ? Enumerable.Empty<GameObject>() : new[] { owner }.Concat(owner.transform.children.ToList().SelectMany(t => Engine.Walk(t.gameObject, includeInactive)));
+            // The object it is called on is searched even when inactive; below it, objects that are
+            // themselves active, or all with includeInactive.
+            IEnumerable<GameObject> objects = owner.destroyed ? Enumerable.Empty<GameObject>() : Subtree(owner, includeInactive);
             return objects.SelectMany(g => g.components.Where(c => !c.destroyed).OfType<T>()).ToArray();
+        }
+
+        private static IEnumerable<GameObject> Subtree(GameObject go, bool includeInactive)
+        {
+            return new[] { go }.Concat(go.transform.children.ToList().Where(t => includeInactive || t.gameObject.activeSelf).SelectMany(t => Subtree(t.gameObject, includeInactive)));
         }
 
         public T GetComponentInParent<T>()
