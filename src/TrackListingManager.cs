@@ -340,14 +340,14 @@ public class TrackListingManager : MonoBehaviour
         string[] trackFolderFileCount = Directory.GetFiles(trackFolderPath, "*.txt");
 
         lyricsEditor.trackName.text = "Edit lyrics for: " + trackName.text;
+        // Gives the editor a reference back to this row.
+        lyricsEditor.editSongListButton = this;
 
         // Check if the folder exists and contains .txt files
         if (Directory.Exists(trackFolderPath) && trackFolderFileCount.Length > 0)
         {
             // Get the first .txt file in the folder
             string fileToOpen = trackFolderFileCount[0];
-            // Gives the editor a reference back to this row.
-            lyricsEditor.editSongListButton = this;
 
             // Use the folder path as needed
             Debug.Log("Our folder is: " + trackFolderPath);
