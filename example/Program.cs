@@ -33,6 +33,7 @@ public static class Program
         Cursor.current = null;
         EventSystem.current = null;
         InputAction.enabledActions.Clear();
+        NativeFilePicker.permission = NativeFilePicker.Permission.ShouldAsk;
         if (!subscribed)
         {
             SceneManager.sceneLoaded += (scene, mode) => Scenes.Build(scene.name);

@@ -169,7 +169,7 @@ public static class NativeFilePicker
 
     public delegate void FilePickedCallback(string path);
 
-    private static Permission permission = Permission.ShouldAsk;
+    internal static Permission permission = Permission.ShouldAsk;
 
     public static Permission CheckPermission()
     {
