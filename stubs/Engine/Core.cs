@@ -55,11 +55,6 @@ namespace UnityEngine
             return RuntimeHelpers.GetHashCode(this);
         }
 
-        public override string ToString()
-        {
-            return name + " (" + GetType().Name + ")";
-        }
-
         public static void Destroy(Object obj)
         {
             if (obj)
@@ -88,16 +83,6 @@ namespace UnityEngine
             return Engine.Clone(original, parent);
         }
 
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return (T)Engine.Clone(original, null);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)Engine.Clone(original, parent);
-        }
-
         public static T FindObjectOfType<T>() where T : Object
         {
             return FindObjectOfType<T>(false);
@@ -121,10 +106,6 @@ namespace UnityEngine
         [NonSerialized] internal bool keepOnLoad;
         [NonSerialized] internal bool isAsset;
         [NonSerialized] private RectTransform rectTransform;
-
-        public GameObject() : this("New Game Object")
-        {
-        }
 
         public GameObject(string name)
         {
@@ -330,10 +311,6 @@ namespace UnityEngine
             }
         }
 
-        public void StopAllCoroutines()
-        {
-            Engine.coroutines.Where(c => c.owner == this).ToList().ForEach(c => c.stopped = true);
-        }
     }
 
     public class Transform : Component, IEnumerable
@@ -385,11 +362,6 @@ namespace UnityEngine
         public int childCount
         {
             get { return children.Count; }
-        }
-
-        public Transform GetChild(int index)
-        {
-            return children[index];
         }
 
         public int GetSiblingIndex()

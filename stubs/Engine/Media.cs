@@ -127,11 +127,6 @@ namespace UnityEngine
             pixels[y * width + x] = color;
         }
 
-        public Color GetPixel(int x, int y)
-        {
-            return pixels[y * width + x];
-        }
-
         public void Apply()
         {
         }
@@ -176,7 +171,7 @@ namespace UnityEngine
     }
 
     /// <summary>The old WWW loader: text and texture of a URL (file URLs read the file).</summary>
-    public class WWW : CustomYieldInstruction, IDisposable
+    public class WWW : CustomYieldInstruction
     {
         private readonly Task<byte[]> download;
 
@@ -190,12 +185,7 @@ namespace UnityEngine
             get { return !download.IsCompleted; }
         }
 
-        public string error
-        {
-            get { return download.IsFaulted ? download.Exception.InnerException.Message : null; }
-        }
-
-        public byte[] bytes
+        private byte[] bytes
         {
             get { return download.IsFaulted ? new byte[0] : download.Result; }
         }
@@ -208,10 +198,6 @@ namespace UnityEngine
         public Texture2D texture
         {
             get { return Texture2D.FromPng(bytes); }
-        }
-
-        public void Dispose()
-        {
         }
     }
 
@@ -305,8 +291,7 @@ namespace UnityEngine.Networking
 
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
-        public long responseCode { get; private set; }
-        public DownloadHandler downloadHandler { get; set; } = new DownloadHandler();
+        public DownloadHandler downloadHandler { get; private set; } = new DownloadHandler();
 
         private UnityWebRequest(string url, WWWForm form)
         {
@@ -351,11 +336,10 @@ namespace UnityEngine.Networking
                 result = Result.ConnectionError;
                 return;
             }
-            responseCode = fetch.Result.status;
             downloadHandler.data = fetch.Result.body;
-            if (responseCode >= 400)
+            if (fetch.Result.status >= 400)
             {
-                error = "HTTP/1.1 " + responseCode;
+                error = "HTTP/1.1 " + fetch.Result.status;
                 result = Result.ProtocolError;
                 return;
             }

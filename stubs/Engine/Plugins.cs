@@ -30,23 +30,18 @@ namespace UnityEngine.InputSystem
 
         public InputAction(string name = null, InputActionType type = InputActionType.Value, string binding = null)
         {
-            this.name = name;
             this.binding = binding;
         }
 
         public struct CallbackContext
         {
-            public InputAction action { get; internal set; }
             public InputControl control { get; internal set; }
         }
 
-        public string name { get; }
-        public bool enabled { get; private set; }
         public event Action<CallbackContext> performed;
 
         public void Enable()
         {
-            enabled = true;
             if (!enabledActions.Contains(this))
             {
                 enabledActions.Add(this);
@@ -55,7 +50,6 @@ namespace UnityEngine.InputSystem
 
         public void Disable()
         {
-            enabled = false;
             enabledActions.Remove(this);
         }
 
@@ -64,7 +58,7 @@ namespace UnityEngine.InputSystem
         {
             foreach (InputAction action in enabledActions.Where(a => a.binding == controlPath).ToList())
             {
-                CallbackContext context = new CallbackContext { action = action, control = new InputControl { path = "/" + controlPath.Trim('<').Replace(">", "") } };
+                CallbackContext context = new CallbackContext { control = new InputControl { path = "/" + controlPath.Trim('<').Replace(">", "") } };
                 action.performed?.Invoke(context);
             }
         }
@@ -199,8 +193,6 @@ namespace UnityEngine.UI.Extensions
         public GameObject DroppedObject;
         public int FromIndex;
         public ReorderableList FromList;
-        public bool IsAClone;
-        public GameObject SourceObject;
         public int ToIndex;
         public ReorderableList ToList;
     }
@@ -245,7 +237,6 @@ namespace UnityEngine.UI.Extensions
                 DroppedObject = element,
                 FromIndex = fromIndex,
                 FromList = from,
-                SourceObject = element,
                 ToIndex = element.transform.GetSiblingIndex(),
                 ToList = this
             });

@@ -65,10 +65,6 @@ namespace UnityEngine.Purchasing
             get { return true; }
         }
         public string receipt { get; }
-        public bool hasReceipt
-        {
-            get { return !string.IsNullOrEmpty(receipt); }
-        }
     }
 
     public class ProductCollection
@@ -78,11 +74,6 @@ namespace UnityEngine.Purchasing
         public ProductCollection(IEnumerable<Product> products)
         {
             this.products = products.ToList();
-        }
-
-        public Product[] all
-        {
-            get { return products.ToArray(); }
         }
 
         public Product WithID(string id)
