@@ -1,6 +1,6 @@
 // The host: it does Unity's part for the scripts in src/. It builds each scene's and prefab's
 // objects, runs the frame loop and takes typed commands, one a line, for what a user does on the
-// screen. After each command it runs one frame.
+// screen. After each command it runs one frame, and one more when the command loaded a scene.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -66,7 +66,14 @@ public static class Program
             {
                 Console.WriteLine("Error: " + (ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException.Message : ex.Message));
             }
+            bool loading = Engine.pendingScene != null;
             Engine.Frame();
+            if (loading)
+            {
+                // The scene loads at the end of that frame; the next one runs its Starts, as Unity
+                // does before a user can act on it.
+                Engine.Frame();
+            }
         }
     }
 

@@ -76,6 +76,7 @@ public class AudioImporter : MonoBehaviour
         {
             Debug.LogError("Selected ZIP file is missing or invalid.");
             unzippingPanel.SetActive(false); // Hide the panel if something's wrong
+            CleanupTempFolder();
             return;
         }
 
@@ -97,6 +98,7 @@ public class AudioImporter : MonoBehaviour
             unzippingPanel.SetActive(false); // Hide the panel on error
 
             Debug.LogError("Error moving ZIP file: " + ex.Message);
+            CleanupTempFolder();
         }
     }
 
@@ -127,12 +129,14 @@ public class AudioImporter : MonoBehaviour
                 unzippingPanel.SetActive(false); // Hide the panel
 
                 Debug.LogError("Invalid structure. Import process stopped.");
+                CleanupTempFolder();
             }
         }
         catch (System.Exception ex)
         {
             unzippingPanel.SetActive(false); // Hide the panel
             Debug.LogError("Error extracting ZIP file: " + ex.Message);
+            CleanupTempFolder();
         }
     }
 

@@ -179,6 +179,7 @@ public class Player : MonoBehaviour
 
         AudioListener.volume = settings.masterVolume;
         masterVolumeSlider.value = settings.masterVolume;
+        autoScrollToggle.isOn = settings.autoScroll;
 
         introCounter = settings.IntroCounter;
         autoPlayCounterText.text = introCounter.ToString();
@@ -363,7 +364,8 @@ public class Player : MonoBehaviour
 
         if (Directory.Exists(songFolderPath))
         {
-            File.WriteAllText(lyricsFilePath, lyricsDisplay.text);
+            // Drops the blank lines that LoadTrack pads the display with ("\n" before, "\n\n\n\n" after).
+            File.WriteAllText(lyricsFilePath, System.Text.RegularExpressions.Regex.Replace(lyricsDisplay.text, @"^\n|\n\n\n\n\z", ""));
             Debug.Log("Lyrics saved to file: " + lyricsFilePath);
         }
         else

@@ -241,7 +241,6 @@ public class TrackListingManager : MonoBehaviour
         if (oldName != sanitizedInput)
         {
             RenameDirectoryAndUpdateJson(oldName, sanitizedInput);
-            trackName.text = sanitizedInput; // Update display with the sanitized name
         }
 
         // Reset UI to non-edit mode
@@ -278,6 +277,7 @@ public class TrackListingManager : MonoBehaviour
         if (Directory.Exists(oldPath) && !Directory.Exists(newPath))
         {
             Directory.Move(oldPath, newPath);
+            trackName.text = newTrackName; // Update display with the sanitized name
 
             // Update JSON reference (if applicable)
             UpdateTrackNameInJson(oldTrackName, newTrackName);

@@ -61,7 +61,7 @@ public class PlayerTests
     {
         using (Host host = Library())
         {
-            Settings(host, s => { s.FontIndex = 1; s.FontSize = 40; s.Theme = 1; s.masterVolume = 0.7f; s.autoPlay = true; s.autoNext = true; });
+            Settings(host, s => { s.FontIndex = 1; s.FontSize = 40; s.Theme = 1; s.masterVolume = 0.7f; s.autoPlay = true; s.autoNext = true; s.autoScroll = true; });
             Play(host);
             Assert.Equal(new[] { "One", "Two", "Silent" }, Player.trackButtons.Select(b => b.GetComponentInChildren<TextMeshProUGUI>().text));
             Assert.Equal("Gig", Player.playlistTitle.text);
@@ -69,7 +69,7 @@ public class PlayerTests
             Assert.Equal("Bebas SDF", Player.lyricsDisplay.textComponent.font.name);
             Assert.Equal(Color.black, Player.lyricsDisplay.textComponent.color);
             Assert.Equal(0.7f, AudioListener.volume);
-            Assert.True(Player.autoNextButton.isOn && Player.autoPlayButton.isOn);
+            Assert.True(Player.autoNextButton.isOn && Player.autoPlayButton.isOn && Player.autoScrollToggle.isOn);
         }
     }
 
@@ -133,6 +133,7 @@ public class PlayerTests
     {
         using (Host host = Library())
         {
+            Settings(host, s => s.autoScroll = false);
             Play(host, "click Player.autoScrollToggle", Button(1), "wait 0.1", PlayPause, "wait 1",
                 "click Player.scrollSpeedIncreaseButton", "click Player.scrollSpeedIncreaseButton", "click Player.scrollSpeedDecreaseButton");
             Assert.InRange(Player.lyricsScrollRect.content.localPosition.y, 12f, 15f);
@@ -165,7 +166,8 @@ public class PlayerTests
                 "click Player.editLyrics", "call Player.EditLyrics", "show Player.playControls", "set Player.lyricsDisplay.text New first\\nNew second",
                 "set Player.proEditorToggle.isOn true", "call Player.ActivateProEditor", "call Player.lyricsDisplay.richText.ToString",
                 "call Player.InlineEditor", "call Player.lyricsDisplay.richText.ToString", "click Player.editLyrics", "call Player.EditLyrics",
-                Button(2), "wait 0.1", "call Player.ReceiveUpdatedLyrics From the native editor");
+                Button(2), "wait 0.1", "call Player.ReceiveUpdatedLyrics From the native editor",
+                Button(1), "wait 0.1", "click Player.editLyrics", "call Player.EditLyrics", "click Player.editLyrics", "call Player.EditLyrics");
             Assert.Contains("playControls (inactive)", output);
             Assert.True(output.IndexOf("= False") < output.LastIndexOf("= True"));
             Assert.False(Player.lyricsDisplay.richText);

@@ -116,14 +116,14 @@ public class PlaylistsTests
         using (Host host = new Host())
         {
             Track(host, "Alpha", 2.5f);
-            Track(host, "Beta", 2.5f);
+            Track(host, "Beta", 2.2f);
             Track(host, "Cello");
             Track(host, "Drums");
             Write(host, "playlists.txt", "[" + Entry("Rock", 1) + "]");
             Write(host, "playlist-1.txt", Songs("Beta", "Gone", "Alpha"));
             host.Run("load playlists", "wait 1.2", "click PlayListItem.viewButton", "wait 0.1");
             Assert.Equal(new[] { "Beta", "Alpha" }, Rows(Manager.actualPlaylist));
-            Assert.Equal("\uf2f2 : 00:05", Manager.timer.text);
+            Assert.Equal("\uf2f2 : 00:04", Manager.timer.text);
             Assert.Equal("TRACKS: 2 <color=yellow>of 10</color>", Manager.trackCounter.text);
             Assert.Equal("Rock", Manager.playlistName.text);
             Assert.Equal(new[] { "Cello", "Drums" }, Rows(Manager.availableList).OrderBy(n => n));
@@ -146,12 +146,12 @@ public class PlaylistsTests
         {
             Track(host, "A");
             Track(host, "B");
-            Track(host, "C", 2);
+            Track(host, "C", 2.5f);
             Write(host, "playlists.txt", "[" + Entry("Mix", 1) + "]");
             Write(host, "playlist-1.txt", Songs("A", "B"));
             host.Run("load playlists", "wait 1.2", "click PlayListItem.viewButton", "wait 0.1",
                 "drag PlayListTrack#1 actualPlaylist 1", "wait 0.1");
-            Assert.Equal("[{\"Song\":\"A\", \"Duration\":1},{\"Song\":\"C\", \"Duration\":2},{\"Song\":\"B\", \"Duration\":1}]", host.Read("Playlists", "playlist-1.txt"));
+            Assert.Equal("[{\"Song\":\"A\", \"Duration\":1},{\"Song\":\"C\", \"Duration\":2.5},{\"Song\":\"B\", \"Duration\":1}]", host.Read("Playlists", "playlist-1.txt"));
             Assert.Equal("TRACKS: 3 <color=yellow>of 10</color>", Manager.trackCounter.text);
             Assert.Equal("\uf2f2 : 00:04", Manager.timer.text);
 
@@ -193,7 +193,7 @@ public class PlaylistsTests
             Track(host, "B", 2.5f);
             string output = host.Run("load playlists", "wait 0.1",
                 "call PlaylistManager.AddTrackToPlaylist " + host.Path("A"), "call PlaylistManager.AddTrackToPlaylist " + host.Path("B"));
-            Assert.Contains("Total playlist time: 00:03", output);
+            Assert.Contains("Total playlist time: 00:02", output);
             Assert.Contains("Total playlist time: 00:05", output);
             Assert.Equal(5f, Manager.totalDuration, 2);
         }

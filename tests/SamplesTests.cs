@@ -15,7 +15,7 @@ public class SamplesTests
             File.WriteAllText(host.Path("a.txt"), "first");
             File.WriteAllText(host.Path("b.txt"), "second");
             File.WriteAllBytes(host.Path("pic.png"), new Texture2D(7, 5).EncodeToPNG());
-            host.Run("load samples", "wait 0.1", "click CanvasSampleOpenFileText", host.Path("a.txt"), "wait 0.2",
+            host.Run("load samples", "click CanvasSampleOpenFileText", host.Path("a.txt"), "wait 0.2",
                 "click CanvasSampleOpenFileTextMultiple", host.Path("a.txt") + "|" + host.Path("b.txt"), "wait 0.2",
                 "click CanvasSampleOpenFileImage", host.Path("pic.png"), "wait 0.2",
                 "click CanvasSampleSaveFileText", host.Path("out.txt"), "click CanvasSampleSaveFileImage", host.Path("out.png"),

@@ -237,6 +237,7 @@ public class TracksTests
             Assert.Equal(Q("[{'playlist':'Mine','plID':3,'time':'0'},{'playlist':'OLD Gig','plID':4,'time':'0'}]"), host.Read("Playlists", "playlists.txt"));
             Assert.Equal(new[] { "Clash", "Clash 2", "New One" }, Rows());
             Assert.Contains("Error: Missing 'DO NOT REMOVE - Playlists' folder in the extracted ZIP.", output);
+            Assert.Empty(Directory.GetDirectories(host.Data, "import_*"));
         }
     }
 
@@ -271,6 +272,7 @@ public class TracksTests
             string row = Row(host, "Other");
             output = Run(host, $"click {row}.editButton", $"set {row}.inputField.text A B", $"click {row}.saveButton");
             Assert.Contains("Rename failed.", output);
+            Assert.Single(Rows(), "A B");
             Assert.True(File.Exists(host.Path("Other", "Other.wav")));
         }
     }

@@ -87,7 +87,7 @@ public class PlaylistManager : MonoBehaviour
         totalDuration += trackDuration;
 
         string minutes = Mathf.Floor(totalDuration / 60).ToString("00");
-        string seconds = (totalDuration % 60).ToString("00");
+        string seconds = Mathf.Floor(totalDuration % 60).ToString("00");
 
         
         Debug.Log($"Track added. Total playlist time: {minutes}:{seconds}");
@@ -218,7 +218,7 @@ public class PlaylistManager : MonoBehaviour
             }
 
             string minutes = Mathf.Floor(playlistTotalDuration / 60).ToString("00");
-            string seconds = (playlistTotalDuration % 60).ToString("00");
+            string seconds = Mathf.Floor(playlistTotalDuration % 60).ToString("00");
 
 
             timer.text = "\uf2f2 : " + minutes + ":" + seconds;
@@ -513,7 +513,7 @@ public class PlaylistManager : MonoBehaviour
                 // Update timer with total playlist duration
 
                 string minutes = Mathf.Floor(pl_totalDuration / 60).ToString("00");
-                string seconds = (pl_totalDuration % 60).ToString("00");
+                string seconds = Mathf.Floor(pl_totalDuration % 60).ToString("00");
 
 
             timer.text = "\uf2f2 : "+ minutes +":"+ seconds;
