@@ -91,6 +91,43 @@ public class StartTests
         Assert.Null(monoWav.StereoChannel);
     }
 
+    [Fact]
+    public void FromMp3DataDecodesStereoAndMonoMp3ToClipsOfTheirSound()
+    {
+        // 0.3 s of a 440 Hz sine, stereo at 44.1 kHz, and of a 1000 Hz sine, mono at 22.05 kHz, made by lame
+        AssertSine(NAudioPlayer.FromMp3Data(File.ReadAllBytes(DataFile("stereo-440.mp3"))), 2, 44100, 440);
+        AssertSine(NAudioPlayer.FromMp3Data(File.ReadAllBytes(DataFile("mono-1000.mp3"))), 1, 22050, 1000);
+    }
+
+    private static string DataFile(string name)
+    {
+        return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", name);
+    }
+
+    private static void AssertSine(AudioClip clip, int channels, int rate, int frequency)
+    {
+        Assert.Equal(channels, clip.channels);
+        Assert.Equal(rate, clip.frequency);
+        // The encoder adds its delay and pads the last frame: under three frames in all
+        Assert.InRange(clip.samples, (int)(0.3 * rate), (int)(0.3 * rate) + 3 * 1152);
+        // The sine's cycles in the first channel, each a rise from below -0.1 to above 0.1
+        int cycles = 0;
+        bool low = false;
+        for (int i = 0; i < clip.data.Length; i += channels)
+        {
+            if (clip.data[i] < -0.1f)
+            {
+                low = true;
+            }
+            else if (low && clip.data[i] > 0.1f)
+            {
+                cycles++;
+                low = false;
+            }
+        }
+        Assert.InRange(cycles, 0.3 * frequency - 5, 0.3 * frequency + 5);
+    }
+
     private class FloatComparer : System.Collections.Generic.IEqualityComparer<float>
     {
         public bool Equals(float a, float b) => Math.Abs(a - b) < 0.001f;
