@@ -75,6 +75,7 @@ public class FileSystemManager : MonoBehaviour
         EventSystem.current.pixelDragThreshold = 30;
 
         UserSettings settings = LoadSettings();
+        player = FindObjectOfType<Player>();
 
         // Check if accountCode exists
         if (string.IsNullOrEmpty(settings.accountCode))
@@ -145,8 +146,6 @@ public class FileSystemManager : MonoBehaviour
             Debug.LogError("Failed to decrypt account data. Defaulting to free account.");
             ActivateFreeAccount(settings);
         }
-
-        player = FindObjectOfType<Player>();
     }
 
 
@@ -388,10 +387,10 @@ public class FileSystemManager : MonoBehaviour
 
     public void UpdateIntroCounter(string val)
     {
-        if (val != null)
+        if (int.TryParse(val, out int introCounter))
         {
             UserSettings settings = LoadSettings();
-            settings.IntroCounter = int.Parse(val);
+            settings.IntroCounter = introCounter;
             SaveSettings(settings);
             if (player)
             {

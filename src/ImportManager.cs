@@ -54,6 +54,11 @@ public class ImportManager : MonoBehaviour
         {
             string trackFolderName = Path.GetFileName(trackFolder);
             string sanitizedTrackName = SanitizeFolderName(trackFolderName);
+            // A name with no letter or digit left gets a plain one, so the folder stays inside tempFolder
+            if (sanitizedTrackName == "")
+            {
+                sanitizedTrackName = "Track";
+            }
             string tempTrackFolderPath = Path.Combine(tempFolder, sanitizedTrackName);
 
             // Handle duplicate track folder names
@@ -81,7 +86,7 @@ public class ImportManager : MonoBehaviour
     private void ProcessTrackFiles(string trackFolder)
     {
         // Sanitize filenames
-        foreach (string filePath in Directory.GetFiles(trackFolder, "*.*").Where(f => f.EndsWith(".mp3") || f.EndsWith(".wav")).ToArray())
+        foreach (string filePath in Directory.GetFiles(trackFolder, "*.*").Where(f => f.EndsWith(".mp3", StringComparison.OrdinalIgnoreCase) || f.EndsWith(".wav", StringComparison.OrdinalIgnoreCase)).ToArray())
         {
             string fileName = Path.GetFileName(filePath);
             string sanitizedFileName = SanitizeFileName(fileName);

@@ -24,6 +24,8 @@ public class JsonHelper
     {
         Wrapper<T> wrapper = new Wrapper<T> { array = array };
         string json = JsonUtility.ToJson(wrapper, prettyPrint);
-        return json.Replace("{\"array\":", "").TrimEnd('}');
+        // The array stands between the wrapper's first ':' and last '}', with or without prettyPrint's spaces
+        int start = json.IndexOf(':') + 1;
+        return json.Substring(start, json.LastIndexOf('}') - start).Trim();
     }
 }

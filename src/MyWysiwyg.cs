@@ -28,10 +28,11 @@ public class MyWysiwyg : MonoBehaviour
 
     private void ApplyTag(string openTag, string closeTag)
     {
-        if (inputField.selectionAnchorPosition != inputField.selectionFocusPosition)
+        // String positions index the text, tags included; caret positions count only shown characters
+        if (inputField.selectionStringAnchorPosition != inputField.selectionStringFocusPosition)
         {
-            int start = Mathf.Min(inputField.selectionAnchorPosition, inputField.selectionFocusPosition);
-            int end = Mathf.Max(inputField.selectionAnchorPosition, inputField.selectionFocusPosition);
+            int start = Mathf.Min(inputField.selectionStringAnchorPosition, inputField.selectionStringFocusPosition);
+            int end = Mathf.Max(inputField.selectionStringAnchorPosition, inputField.selectionStringFocusPosition);
 
             string selectedText = inputField.text.Substring(start, end - start);
             string newText = openTag + selectedText + closeTag;

@@ -39,8 +39,8 @@ public static class NAudioPlayer
         {
             byte[] bytes = new byte[waveStream.Length];
             waveStream.Position = 0;
-            waveStream.Read(bytes, 0, Convert.ToInt32(waveStream.Length));
-            waveFileWriter.Write(bytes, 0, bytes.Length);
+            int read = waveStream.Read(bytes, 0, Convert.ToInt32(waveStream.Length));
+            waveFileWriter.Write(bytes, 0, read);
             waveFileWriter.Flush();
         }
         return outputStream;

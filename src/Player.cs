@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using TMPro;
 using System.IO;
 using System;
+using System.Globalization;
 using UnityEngine.Events;
 using UnityEngine.Networking;
 using System.Linq;
@@ -605,7 +606,7 @@ public class Player : MonoBehaviour
                 {
                     detailsWriter.Write("[{\"Speed\":" + scrollSpeedValueText.text + ",\"DoubleSpace\":\"" +
                         doubleSpacingToggle.isOn.ToString() + "\",\"trackVolume\":" +
-                        trackVolumeSlider.value.ToString() + "}]");
+                        trackVolumeSlider.value.ToString(CultureInfo.InvariantCulture) + "}]");
                     detailsWriter.Close();
                 }
 
@@ -890,7 +891,7 @@ public class Player : MonoBehaviour
         {
             detailsWriter.Write("[{\"Speed\":" + newSpeed.ToString() + ",\"DoubleSpace\":\"" +
                 doubleSpacingToggle.isOn.ToString() +
-                "\",\"trackVolume\":" + trackVolumeSlider.value.ToString() + "}]");
+                "\",\"trackVolume\":" + trackVolumeSlider.value.ToString(CultureInfo.InvariantCulture) + "}]");
             detailsWriter.Close();
         }
         scrollSpeed = newSpeed;
@@ -908,7 +909,7 @@ public class Player : MonoBehaviour
         {
             detailsWriter.Write("[{\"Speed\":" + newSpeed.ToString() + ",\"DoubleSpace\":\"" +
                 doubleSpacingToggle.isOn.ToString() + "\",\"trackVolume\":" +
-                trackVolumeSlider.value.ToString() + "}]");
+                trackVolumeSlider.value.ToString(CultureInfo.InvariantCulture) + "}]");
             detailsWriter.Close();
         }
         scrollSpeed = newSpeed;

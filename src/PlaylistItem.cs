@@ -103,15 +103,15 @@ public class PlayListItem : MonoBehaviour
         {
             string jsonText = File.ReadAllText(filePath);
 
-            // Construct old and new entries as they appear in the JSON
-            string oldEntry = "\"playlist\":\"" + oldName + "\"";
-            string newEntry = "\"playlist\":\"" + newName + "\"";
+            // Find this playlist's own entry by its ID, as other playlists may share its name
+            PlayLists[] list = JsonHelper.getJsonArray<PlayLists>(jsonText);
+            int index = System.Array.FindIndex(list, pl => pl.plID == playlistID);
 
-            // Replace the old name with the new name in the JSON text
-            if (jsonText.Contains(oldEntry))
+            // Rename it and write the list back as JSON, which escapes quotes in the new name
+            if (index >= 0)
             {
-                jsonText = jsonText.Replace(oldEntry, newEntry);
-                File.WriteAllText(filePath, jsonText);
+                list[index].playlist = newName;
+                File.WriteAllText(filePath, JsonHelper.ToJson(list));
                 Debug.Log("Updated JSON with new playlist name.");
             }
             else
@@ -151,7 +151,7 @@ public class PlayListItem : MonoBehaviour
             if (ss.plID != playlistID)
             {
                 tt = tt
-                    + ",{\"playlist\":\"" + ss.playlist + "\",\"plID\":" + ss.plID + ",\"time\":\"" + ss.time + "\"}" + "\r";
+                    + "," + JsonUtility.ToJson(ss) + "\r";
             }
         }
         if (tt.StartsWith(","))

@@ -293,7 +293,8 @@ public class TrackListingManager : MonoBehaviour
     private void UpdateTrackNameInJson(string oldName, string newName)
     {
         // The Playlists folder must exist, otherwise GetFiles throws DirectoryNotFoundException.
-        string[] playlistFiles = Directory.GetFiles(Application.persistentDataPath + "/Playlists", "*.txt");
+        // Only the playlist-N.txt files hold tracks; playlists.txt holds the playlists' own names.
+        string[] playlistFiles = Directory.GetFiles(Application.persistentDataPath + "/Playlists", "playlist-*.txt");
 
         foreach (var file in playlistFiles)
         {
@@ -337,7 +338,7 @@ public class TrackListingManager : MonoBehaviour
         string trackFolderPath = Path.Combine(dataPath, trackName.text);
 
         // Find all .txt files in the folder
-        string[] trackFolderFileCount = Directory.GetFiles(trackFolderPath, "*.txt");
+        string[] trackFolderFileCount = Directory.Exists(trackFolderPath) ? Directory.GetFiles(trackFolderPath, "*.txt") : new string[0];
 
         lyricsEditor.trackName.text = "Edit lyrics for: " + trackName.text;
         // Gives the editor a reference back to this row.
@@ -393,7 +394,7 @@ public class TrackListingManager : MonoBehaviour
         string trackFolderPath = Path.Combine(dataPath, trackName.text);
 
         // Find all .txt files in the folder
-        string[] trackFolderFileCount = Directory.GetFiles(trackFolderPath, "*.txt");
+        string[] trackFolderFileCount = Directory.Exists(trackFolderPath) ? Directory.GetFiles(trackFolderPath, "*.txt") : new string[0];
 
         // Check if the folder contains .txt files to overwrite or create a new one if not
         string lyricsFilePath = trackFolderFileCount.Length > 0 ? trackFolderFileCount[0] : Path.Combine(trackFolderPath, "lyrics.txt");

@@ -215,7 +215,7 @@ public class TracksManager : MonoBehaviour
 
             // Sanitize both the audio files and the directory names
             string[] audioFiles = Directory.GetFiles(trackDirectory, "*.*")
-                .Where(file => file.EndsWith(".mp3") || file.EndsWith(".wav"))
+                .Where(file => file.EndsWith(".mp3", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".wav", StringComparison.OrdinalIgnoreCase))
                 .ToArray();
 
             // Sanitize each audio file's name within the directory

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -11,10 +12,14 @@ public sealed class Host : IDisposable
 {
     public readonly string Data = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "prompter-test-" + Guid.NewGuid().ToString("N"));
 
-    public Host()
+    private readonly CultureInfo oldCulture = CultureInfo.CurrentCulture;
+
+    /// <summary>culture: the device's, e.g. "de-DE", whose decimal separator is a comma.</summary>
+    public Host(string culture = null)
     {
         Directory.CreateDirectory(Data);
         Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Data);
+        CultureInfo.CurrentCulture = culture == null ? oldCulture : new CultureInfo(culture);
     }
 
     /// <summary>Starts the program, types the lines (commands and dialog answers) and returns what it printed.</summary>
@@ -80,6 +85,7 @@ public sealed class Host : IDisposable
         Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", null);
         Environment.SetEnvironmentVariable("RUNTIME_PLATFORM", null);
         Environment.SetEnvironmentVariable("WEB_SERVICES_URL", null);
+        CultureInfo.CurrentCulture = oldCulture;
         Directory.Delete(Data, true);
     }
 }

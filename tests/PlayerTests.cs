@@ -15,9 +15,9 @@ public class PlayerTests
 
     /// <summary>Tracks One (2 s, lyrics), Two (1.5 s, none), Silent (no audio); playlist "Gig":
     /// One, Gone (no folder), Two, Silent.</summary>
-    private static Host Library()
+    private static Host Library(string culture = null)
     {
-        Host host = new Host();
+        Host host = new Host(culture);
         host.Run();
         Track(host, "One", 2f, "First line\nSecond line");
         Track(host, "Two", 1.5f, "");
@@ -146,7 +146,8 @@ public class PlayerTests
     [Fact]
     public void J36_VolumesAndDoubleSpacingAreSavedAfterTwoSeconds()
     {
-        using (Host host = Library())
+        // On a device whose decimal separator is a comma, SongDetails.txt still holds JSON's '.'
+        using (Host host = Library("de-DE"))
         {
             Play(host, Button(3), "wait 0.1", "set Player.trackVolumeSlider.value 0.4", "set Player.masterVolumeSlider.value 0.5",
                 "click Player.doubleSpacingToggle", "wait 2.1");
@@ -220,6 +221,9 @@ public class PlayerTests
             Assert.Equal(55, JsonUtility.FromJson<UserSettings>(host.Read(SettingsFile)).FontSize);
             Assert.Contains("= (-153.00, 0.00)", output);
             Assert.Equal(-482, ((RectTransform)Player.lyricsScrollRect.transform).offsetMax.x);
+            // A player scene that starts on an empty account code still takes the saved settings
+            host.Run("call FileSystemManager.AccountUpdate \"\"", "load player", "call FileSystemManager.UpdateFontSize 60");
+            Assert.Equal(60, Player.lyricsDisplay.textComponent.fontSize);
         }
     }
 

@@ -82,13 +82,14 @@ public class PlaylistsTests
     {
         using (Host host = new Host())
         {
-            Write(host, "playlists.txt", "[" + Entry("Old", 1) + "]");
+            // Only the edited one of two playlists of the same name is renamed, and a quote is escaped
+            Write(host, "playlists.txt", "[" + Entry("Old", 1) + "," + Entry("Old", 2) + "]");
             host.Run("load playlists", "wait 1.2", "click PlayListItem.editButton",
-                "set PlayListItem.playlistNameField.text New", "click PlayListItem.saveButton",
+                "set PlayListItem.playlistNameField.text New \"One\"", "click PlayListItem.saveButton",
                 "click PlayListItem.editButton", "set PlayListItem.playlistNameField.text Other", "click PlayListItem.cancelButton");
-            Assert.Equal("[" + Entry("New", 1) + "]", host.Read("Playlists", "playlists.txt"));
+            Assert.Equal("[" + Entry("New \\\"One\\\"", 1) + "," + Entry("Old", 2) + "]", host.Read("Playlists", "playlists.txt"));
             PlayListItem item = Host.Find<PlayListItem>();
-            Assert.Equal("New", item.playlistNameTxt.text);
+            Assert.Equal("New \"One\"", item.playlistNameTxt.text);
             Assert.True(item.playlistNameTxt.gameObject.activeSelf);
             Assert.False(item.playlistNameField.gameObject.activeSelf);
         }
@@ -99,14 +100,14 @@ public class PlaylistsTests
     {
         using (Host host = new Host())
         {
-            Write(host, "playlists.txt", "[" + Entry("Rock", 1) + "," + Entry("Jazz", 2) + "]");
+            Write(host, "playlists.txt", "[" + Entry("Rock", 1) + "," + Entry("Jazz \\\"Live\\\"", 2) + "]");
             Write(host, "playlist-1.txt", "[]");
             Write(host, "playlist-2.txt", "[]");
             host.Run("load playlists", "wait 1.2", "click PlayListItem#1.deleteButton", "wait 0.1");
             Assert.False(File.Exists(host.Path("Playlists", "playlist-1.txt")));
             Assert.True(File.Exists(host.Path("Playlists", "playlist-2.txt")));
-            Assert.Equal(new[] { "Jazz" }, JsonHelper.getJsonArray<PlayListItem.PlayLists>(host.Read("Playlists", "playlists.txt")).Select(p => p.playlist));
-            Assert.Equal(new[] { "Jazz" }, Rows(Manager.playlistPanel));
+            Assert.Equal(new[] { "Jazz \"Live\"" }, JsonHelper.getJsonArray<PlayListItem.PlayLists>(host.Read("Playlists", "playlists.txt")).Select(p => p.playlist));
+            Assert.Equal(new[] { "Jazz \"Live\"" }, Rows(Manager.playlistPanel));
         }
     }
 
@@ -142,7 +143,8 @@ public class PlaylistsTests
     [Fact]
     public void DraggingTracksInWithinAndOutRewritesThePlaylistFileInTheShownOrder()
     {
-        using (Host host = new Host())
+        // On a device whose decimal separator is a comma, the durations keep JSON's '.'
+        using (Host host = new Host("de-DE"))
         {
             Track(host, "A");
             Track(host, "B");

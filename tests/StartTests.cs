@@ -29,6 +29,9 @@ public class StartTests
         Assert.Equal(new[] { "A", "B" }, new[] { items[0].Song, items[1].Song });
         Assert.Equal(1.5f, items[0].Speed);
         Assert.Empty(JsonHelper.getJsonArray<Item>(""));
+        string pretty = JsonHelper.ToJson(new[] { new Item { Song = "A" } }, true);
+        Assert.StartsWith("[", pretty);
+        Assert.Equal("A", JsonHelper.getJsonArray<Item>(pretty)[0].Song);
     }
 
     [Fact]

@@ -138,11 +138,13 @@ public class TracksTests
         {
             Track(host, "Intro");
             Playlists(host, "playlist-1.txt", "[{'Song':'Intro'},{'Song':'Intro 2'}]");
+            Playlists(host, "playlists.txt", "[{'playlist':'Intro','plID':1,'time':'0'}]");
             string r = "TrackListingManager";
             Run(host, $"click {r}.editButton", $"set {r}.inputField.text Big: Intro!", $"click {r}.saveButton");
             Assert.Equal("Big Intro", Host.Find<TrackListingManager>().inputField.text);
             Assert.False(Directory.Exists(host.Path("Intro")));
             Assert.Equal(Q("[{'Song':'Big Intro'},{'Song':'Intro 2'}]"), host.Read("Playlists", "playlist-1.txt"));
+            Assert.Equal(Q("[{'playlist':'Intro','plID':1,'time':'0'}]"), host.Read("Playlists", "playlists.txt"));
             Run(host, $"click {r}.editButton", $"set {r}.inputField.text Other", $"click {r}.cancelEditButton");
             Assert.Equal(new[] { "Big Intro" }, Rows());
         }
@@ -211,11 +213,12 @@ public class TracksTests
         using (Host host = new Host())
         {
             Track(host, "Song", "Hello there friend");
+            // A selection counts the shown characters, which the tags already added are not
             string select = "set MyWysiwyg.inputField.selection";
             Run(host, "call TrackListingManager.EditFile", "click MyWysiwyg.boldButton",
                 select + "AnchorPosition 0", select + "FocusPosition 5", "click MyWysiwyg.boldButton",
-                select + "AnchorPosition 19", select + "FocusPosition 13", "click MyWysiwyg.italicButton",
-                select + "AnchorPosition 26", select + "FocusPosition 32", "click MyWysiwyg.colorButton", "call LyricsEditor.SaveLyrics");
+                select + "AnchorPosition 12", select + "FocusPosition 6", "click MyWysiwyg.italicButton",
+                select + "AnchorPosition 12", select + "FocusPosition 18", "click MyWysiwyg.colorButton", "call LyricsEditor.SaveLyrics");
             Assert.Equal("<b>Hello</b> <i>there </i><color=#FF0000>friend</color>", host.Read("Song", "lyrics.txt"));
         }
     }
@@ -247,14 +250,14 @@ public class TracksTests
         using (Host host = new Host())
         {
             string source = In(host, "src");
-            foreach (string name in new[] { "Dup", "Dup?", " Spaced ", "Rock & Roll!!" })
+            foreach (string name in new[] { "Dup", "Dup?", " Spaced ", "Rock & Roll!!", "Ωμέγα" })
             {
                 Directory.CreateDirectory(Path.Combine(source, name));
             }
             Host.Wav(Path.Combine(source, "Rock & Roll!!", "My_Song (v2).wav"), 0.1f);
             string output = Run(host, $"call ImportManager.ProcessImportedFiles {source} {host.Data}",
                 $"call ImportManager.ProcessImportedFiles {source}-missing {host.Data}", "call TracksManager.GetSongs");
-            Assert.Equal(new[] { "Dup", "Dup 2", "Rock  Roll", "Spaced" }, Rows());
+            Assert.Equal(new[] { "Dup", "Dup 2", "Rock  Roll", "Spaced", "Track" }, Rows());
             Assert.True(File.Exists(host.Path("Rock  Roll", "MySong v2.wav")));
             Assert.Contains("Source folder does not exist: " + source + "-missing", output);
         }
@@ -270,9 +273,11 @@ public class TracksTests
             string output = Run(host, "call TracksManager.AddTracks", Host.Wav(In(host, "A_B.wav"), 0.1f), "call TracksManager.CopyFileToFolder", "wait 2");
             Assert.Contains("Error: Failed to sanitize folder", output);
             string row = Row(host, "Other");
-            output = Run(host, $"click {row}.editButton", $"set {row}.inputField.text A B", $"click {row}.saveButton");
-            Assert.Contains("Rename failed.", output);
+            output = Run(host, $"click {row}.editButton", $"set {row}.inputField.text A B", $"click {row}.saveButton",
+                $"click {row}.editButton", $"set {row}.inputField.text !!!", $"click {row}.saveButton");
+            Assert.Equal(2, output.Split('\n').Count(l => l.Contains("Rename failed.")));
             Assert.Single(Rows(), "A B");
+            Assert.Contains("Other", Rows());
             Assert.True(File.Exists(host.Path("Other", "Other.wav")));
         }
     }

@@ -319,16 +319,59 @@ namespace TMPro
             }
         }
 
+        /// <summary>The selection's caret positions count the shown characters; the string
+        /// positions index the text, tags included.</summary>
         public int selectionAnchorPosition
         {
-            get { return anchor; }
-            set { anchor = Math.Max(0, Math.Min(value, m_Text.Length)); }
+            get { return ToCaret(anchor); }
+            set { anchor = ToStringPosition(value); }
         }
 
         public int selectionFocusPosition
         {
+            get { return ToCaret(focus); }
+            set { focus = ToStringPosition(value); }
+        }
+
+        public int selectionStringAnchorPosition
+        {
+            get { return anchor; }
+        }
+
+        public int selectionStringFocusPosition
+        {
             get { return focus; }
-            set { focus = Math.Max(0, Math.Min(value, m_Text.Length)); }
+        }
+
+        /// <summary>The string index of each shown character: with rich text on, a tag such as
+        /// &lt;b&gt; is not shown.</summary>
+        private List<int> Shown()
+        {
+            List<int> shown = new List<int>();
+            for (int i = 0; i < m_Text.Length; i++)
+            {
+                int close = m_RichText && m_Text[i] == '<' ? m_Text.IndexOf('>', i) : -1;
+                if (close > i + 1 && m_Text.IndexOf('<', i + 1, close - i - 1) < 0)
+                {
+                    i = close;
+                }
+                else
+                {
+                    shown.Add(i);
+                }
+            }
+            return shown;
+        }
+
+        private int ToCaret(int stringPosition)
+        {
+            return Shown().FindAll(i => i < stringPosition).Count;
+        }
+
+        private int ToStringPosition(int caret)
+        {
+            List<int> shown = Shown();
+            return caret < shown.Count ? shown[Math.Max(0, caret)] : m_Text.Length;
         }
 
         public void Select()

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using UnityEngine;
 using TMPro;
 using System.Text.RegularExpressions;
@@ -168,10 +169,9 @@ public class PlaylistManager : MonoBehaviour
     PlayListItem[] playlistItems = playlistPanel.GetComponentsInChildren<PlayListItem>();
 
     // This rewrites the whole file in the panel's child order, and every "time" is reset to "0".
-    // Names are written without escaping, which relies on AddPlaylist having removed quotes and
-    // backslashes.
+    // JsonUtility escapes the names, which a rename may have given quotes or backslashes.
     string newContent = "[" + string.Join(",", playlistItems.Select(item =>
-        $"{{\"playlist\":\"{item.playlistNameTxt.text}\",\"plID\":{item.playlistID},\"time\":\"0\"}}")) + "]";
+        JsonUtility.ToJson(new PlayLists { playlist = item.playlistNameTxt.text, plID = item.playlistID, time = "0" }))) + "]";
 
     // Write the updated content to the file
     using (StreamWriter writer = new StreamWriter(playlistsFilePath, false))
@@ -204,7 +204,7 @@ public class PlaylistManager : MonoBehaviour
             string trackPath = Path.Combine(Application.persistentDataPath, track.songName);
                 float trackDuration = GetAudioDuration(trackPath); // Get the duration of the track
                 playlistTotalDuration += trackDuration; // Sum up durations
-                return $"{{\"Song\":\"{track.songName}\", \"Duration\":{trackDuration}}}";
+                return $"{{\"Song\":\"{track.songName}\", \"Duration\":{trackDuration.ToString(CultureInfo.InvariantCulture)}}}";
             })) + "]";
 
             if (fileSystemManager.accountType == "free")
@@ -349,8 +349,9 @@ public class PlaylistManager : MonoBehaviour
     if (!File.Exists(playlistsFilePath))
     {
         Debug.LogWarning("No playlists file found. Initializing empty playlists file.");
-        // This returns before building any UI, so the panel and the add button stay as they were.
+        // This returns before building any UI, but shows the add button that Start hid.
         File.WriteAllText(playlistsFilePath, "[]");
+        addPlaylistButton.SetActive(true);
         return;
     }
 
