@@ -57,7 +57,7 @@ public class PlayerTests
     private static AudioSource Audio => Host.Find<AudioSource>();
 
     [Fact]
-    public void J31_APlaylistGivesTrackButtonsAndAppliesTheSettings()
+    public void APlaylistGivesTrackButtonsAndAppliesTheSettings()
     {
         using (Host host = Library())
         {
@@ -74,7 +74,7 @@ public class PlayerTests
     }
 
     [Fact]
-    public void J32_ATrackButtonShowsItsLyricsAndLoadsItsAudio()
+    public void ATrackButtonShowsItsLyricsAndLoadsItsAudio()
     {
         using (Host host = Library())
         {
@@ -92,7 +92,7 @@ public class PlayerTests
     }
 
     [Fact]
-    public void J33_PlayPauseSeekAndStopFollowGameTime()
+    public void PlayPauseSeekAndStopFollowGameTime()
     {
         using (Host host = Library())
         {
@@ -111,7 +111,7 @@ public class PlayerTests
     }
 
     [Fact]
-    public void J34_AutoNextLoadsTheNextTrackCountsDownAndPlaysIt()
+    public void AutoNextLoadsTheNextTrackCountsDownAndPlaysIt()
     {
         using (Host host = Library())
         {
@@ -129,7 +129,7 @@ public class PlayerTests
     }
 
     [Fact]
-    public void J35_AutoScrollMovesLyricsAndSpeedButtonsWriteSongDetails()
+    public void AutoScrollMovesLyricsAndSpeedButtonsWriteSongDetails()
     {
         using (Host host = Library())
         {
@@ -144,7 +144,7 @@ public class PlayerTests
     }
 
     [Fact]
-    public void J36_VolumesAndDoubleSpacingAreSavedAfterTwoSeconds()
+    public void VolumesAndDoubleSpacingAreSavedAfterTwoSeconds()
     {
         // On a device whose decimal separator is a comma, SongDetails.txt still holds JSON's '.'
         using (Host host = Library("de-DE"))
@@ -159,7 +159,7 @@ public class PlayerTests
     }
 
     [Fact]
-    public void J37_EditingLyricsInThePlayerSavesThemAndSwitchesRichText()
+    public void EditingLyricsInThePlayerSavesThemAndSwitchesRichText()
     {
         using (Host host = Library())
         {
@@ -179,7 +179,7 @@ public class PlayerTests
     }
 
     [Fact]
-    public void J38_TheBpmInputIsSavedAndTheBeatBarMovesWhilePlaying()
+    public void TheBpmInputIsSavedAndTheBeatBarMovesWhilePlaying()
     {
         using (Host host = Library())
         {
@@ -193,7 +193,7 @@ public class PlayerTests
     }
 
     [Fact]
-    public void J39_SpacePlaysPausesAndRightArrowGoesNextButNotWhileEditing()
+    public void SpacePlaysPausesAndRightArrowGoesNextButNotWhileEditing()
     {
         using (Host host = Library())
         {
@@ -208,7 +208,7 @@ public class PlayerTests
     }
 
     [Fact]
-    public void J40_SettingsPanelFontSizeAndLyricsPaneExpander()
+    public void SettingsPanelFontSizeAndLyricsPaneExpander()
     {
         using (Host host = Library())
         {
