@@ -132,9 +132,9 @@ public class PlayListItem : MonoBehaviour
         string fileName = Path.Combine(Application.persistentDataPath, "Playlists", "playlists.txt");
         StreamReader playlistText = new StreamReader(fileName);
         Debug.Log("I pressed the delete button");
-        string clicki = playlistText.ReadToEnd();
+        string playlistsJson = playlistText.ReadToEnd();
         playlistText.Close();
-        PlayLists[] list = JsonHelper.getJsonArray<PlayLists>(clicki);
+        PlayLists[] list = JsonHelper.getJsonArray<PlayLists>(playlistsJson);
 
         // Path to the specific playlist file
         string playlistFilePath = Path.Combine(Application.persistentDataPath, "Playlists", $"playlist-{playlistID}.txt");
@@ -145,26 +145,26 @@ public class PlayListItem : MonoBehaviour
             File.Delete(playlistFilePath);
             Debug.Log("Deleted playlist file: " + playlistFilePath);
         }
-        string tt = "";
-        foreach (PlayLists ss in list)
+        string newContent = "";
+        foreach (PlayLists playlist in list)
         {
-            if (ss.plID != playlistID)
+            if (playlist.plID != playlistID)
             {
-                tt = tt
-                    + "," + JsonUtility.ToJson(ss) + "\r";
+                newContent = newContent
+                    + "," + JsonUtility.ToJson(playlist) + "\r";
             }
         }
-        if (tt.StartsWith(","))
+        if (newContent.StartsWith(","))
         {
-            tt = tt.Substring(1);
+            newContent = newContent.Substring(1);
         }
-        tt = "[" + tt + "]";
+        newContent = "[" + newContent + "]";
         
         
         // Write the modified content back to the playlists file
         using (StreamWriter sw = new StreamWriter(fileName, false)) // Use 'false' to truncate the file before writing
         {
-            sw.Write(tt);
+            sw.Write(newContent);
             sw.Close();
         }
 

@@ -42,9 +42,9 @@ public class PlayListTrack : MonoBehaviour
         folderpath = Application.persistentDataPath;
 
         string fileName = folderpath + "/Playlists/playlists.txt";
-        string clicki;
+        string playlistsJson;
         StreamReader playlistText = new StreamReader(fileName);
-        clicki = playlistText.ReadToEnd();
+        playlistsJson = playlistText.ReadToEnd();
 
         {
             FileInfo fileInfo = new FileInfo(fileName);
@@ -53,24 +53,24 @@ public class PlayListTrack : MonoBehaviour
 
         playlistText.Close();
 
-        PlayLists[] lists = JsonHelper.getJsonArray<PlayLists>(clicki);
+        PlayLists[] lists = JsonHelper.getJsonArray<PlayLists>(playlistsJson);
 
-        foreach (PlayLists jakadak in lists)
+        foreach (PlayLists playlist in lists)
         {
             folderpath = Application.persistentDataPath;
-            fileName = folderpath + "/Playlists/playlist-" + jakadak.plID + ".txt";
+            fileName = folderpath + "/Playlists/playlist-" + playlist.plID + ".txt";
             
             StreamReader plTracks = new StreamReader(fileName);
-            string newclicki = plTracks.ReadToEnd();
+            string tracksJson = plTracks.ReadToEnd();
             plTracks.Close();
 
-            list = JsonHelper.getJsonArray<Songs>(newclicki);
+            list = JsonHelper.getJsonArray<Songs>(tracksJson);
 
-            foreach (Songs kilikili in list)
+            foreach (Songs song in list)
             {
-                if(kilikili.Song == songName)
+                if(song.Song == songName)
                 {
-                    inList.Add(jakadak.playlist);
+                    inList.Add(playlist.playlist);
                 }
             }
             
