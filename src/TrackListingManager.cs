@@ -338,17 +338,17 @@ public class TrackListingManager : MonoBehaviour
         string trackFolderPath = Path.Combine(dataPath, trackName.text);
 
         // Find all .txt files in the folder
-        string[] trackFolderFileCount = Directory.Exists(trackFolderPath) ? Directory.GetFiles(trackFolderPath, "*.txt") : new string[0];
+        string[] txtFiles = Directory.Exists(trackFolderPath) ? Directory.GetFiles(trackFolderPath, "*.txt") : new string[0];
 
         lyricsEditor.trackName.text = "Edit lyrics for: " + trackName.text;
         // Gives the editor a reference back to this row.
         lyricsEditor.editSongListButton = this;
 
         // Check if the folder exists and contains .txt files
-        if (Directory.Exists(trackFolderPath) && trackFolderFileCount.Length > 0)
+        if (Directory.Exists(trackFolderPath) && txtFiles.Length > 0)
         {
             // Get the first .txt file in the folder
-            string fileToOpen = trackFolderFileCount[0];
+            string fileToOpen = txtFiles[0];
 
             // Use the folder path as needed
             Debug.Log("Our folder is: " + trackFolderPath);
@@ -394,10 +394,10 @@ public class TrackListingManager : MonoBehaviour
         string trackFolderPath = Path.Combine(dataPath, trackName.text);
 
         // Find all .txt files in the folder
-        string[] trackFolderFileCount = Directory.Exists(trackFolderPath) ? Directory.GetFiles(trackFolderPath, "*.txt") : new string[0];
+        string[] txtFiles = Directory.Exists(trackFolderPath) ? Directory.GetFiles(trackFolderPath, "*.txt") : new string[0];
 
         // Check if the folder contains .txt files to overwrite or create a new one if not
-        string lyricsFilePath = trackFolderFileCount.Length > 0 ? trackFolderFileCount[0] : Path.Combine(trackFolderPath, "lyrics.txt");
+        string lyricsFilePath = txtFiles.Length > 0 ? txtFiles[0] : Path.Combine(trackFolderPath, "lyrics.txt");
 
         // Check if the track folder exists
         if (Directory.Exists(trackFolderPath))

@@ -386,14 +386,14 @@ public class PlaylistManager : MonoBehaviour
         if (playlistCount < maxPlaylists)
         {
              
-                GameObject newProfile = Instantiate(Resources.Load("playListListing"), playlistPanel.transform) as GameObject;
-            newProfile.GetComponentInChildren<TextMeshProUGUI>().text = p.playlist;
+                GameObject newPlaylist = Instantiate(Resources.Load("playListListing"), playlistPanel.transform) as GameObject;
+            newPlaylist.GetComponentInChildren<TextMeshProUGUI>().text = p.playlist;
 
-            newProfile.GetComponent<PlayListItem>().playlistID = p.plID;
+            newPlaylist.GetComponent<PlayListItem>().playlistID = p.plID;
 
                     if (fileSystemManager.accountType == "free")
                     {
-                        newProfile.GetComponent<PlayListItem>().GetComponent<ReorderableListElement>().enabled = false;
+                        newPlaylist.GetComponent<PlayListItem>().GetComponent<ReorderableListElement>().enabled = false;
                     }
                         playlistCount++;
         }
