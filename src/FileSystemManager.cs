@@ -70,7 +70,7 @@ public class FileSystemManager : MonoBehaviour
         // Set the target frame rate and other settings
         Application.targetFrameRate = 30;
         QualitySettings.vSyncCount = 0;
-        Time.fixedDeltaTime = 0.033333335f;
+        Time.fixedDeltaTime = 1f / 30f;
         Input.multiTouchEnabled = true;
         EventSystem.current.pixelDragThreshold = 30;
 

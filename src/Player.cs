@@ -531,7 +531,7 @@ public class Player : MonoBehaviour
                         SongDetails[] songDetails = JsonHelper.getJsonArray<SongDetails>(jsonContent);
                         scrollSpeed = songDetails[0].Speed / 10;
                         doubleSpacingToggle.isOn = songDetails[0].DoubleSpace;
-                        trackVolumeSlider.value = Mathf.Max(songDetails[0].trackVolume, 0.05f); ;
+                        trackVolumeSlider.value = Mathf.Max(songDetails[0].trackVolume, 0.05f);
                         audioSource.volume = trackVolumeSlider.value;
                     }
                 }
@@ -556,7 +556,7 @@ public class Player : MonoBehaviour
                 }
 
                 scrollSpeedValueText.text = Math.Round(
-                    (double)(scrollSpeed * 10), 2).ToString();
+                    scrollSpeed * 10, 2).ToString();
                 audioSource.volume = trackVolumeSlider.value;
 
                 songButton.GetComponent<Image>().color = defaultColor;
