@@ -50,7 +50,7 @@ public class PreLoader : MonoBehaviour
         }
     }
 
-    private string settingsFileName = "settings.json"; // Ensure this is here and not redeclared elsewhere
+    private string settingsFileName = "settings.json";
 
     private void InitializeSettingsFile()
     {
@@ -112,7 +112,7 @@ public class PreLoader : MonoBehaviour
 
     private void LoadSettingsScene()
     {
-        SceneManager.LoadScene("settings"); // Ensure "settings" is the correct scene name as per your game's setup
+        SceneManager.LoadScene("settings");
     }
 }
 

@@ -184,7 +184,7 @@ public class TrackListingManager : MonoBehaviour
             if (!string.IsNullOrEmpty(path))
             {
                 Debug.Log("Selected file: " + path);
-                ReplaceOldAudioFile(path); // Use your pre-written function to replace the old file
+                ReplaceOldAudioFile(path);
             }
             else
             {

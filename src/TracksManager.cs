@@ -20,7 +20,7 @@ public class TracksManager : MonoBehaviour
     /// Holds full directory paths as returned by GetDirectories; display names are taken with
     /// Path.GetFileName.
     /// </summary>
-    public string[] songNames; // Changed to store song names (folder names)
+    public string[] songNames;
     private string path;
     private string tracksLocation;
     public GameObject addTracksButton;
